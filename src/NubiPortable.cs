@@ -22,9 +22,11 @@ internal class NubiPortable
 
         try
         {
-            // Extraction runs only when the client EXE is absent, so an existing folder is never
-            // refreshed or repaired, even if other files are missing.
-            if (!File.Exists(clientExe))
+            // The self-test always extracts; a launch extracts only when the client EXE or the flag
+            // is absent, so a finished folder is never refreshed or repaired, even if other files
+            // are missing.
+            if (selftest || !File.Exists(clientExe)
+                || !File.Exists(Path.Combine(appDir, "portable.flag")))
             {
                 // A leftover self-test folder is wiped so stale files cannot satisfy the checks
                 // below.
